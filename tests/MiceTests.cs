@@ -59,7 +59,7 @@ public class MiceTests
 		foreach (var template in StaticWorld.creatureTemplates)
 		{
 			bool mouse = template.type == Type.LanternMouse;
-			Assert.Equal(mouse, template.stowFoodInDen && template.socialMemory);
+			Assert.Equal((mouse, mouse), (template.stowFoodInDen, template.socialMemory));
 			Assert.Same(mouse ? Better.LanternMiceCommunity : null, template.communityID);
 		}
 		Assert.NotNull(Mouse().State.socialMemory);

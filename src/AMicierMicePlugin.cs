@@ -314,7 +314,8 @@ namespace AMicierMice
 					}
 					else if (ID == SocialEventRecognizer.EventID.Theft) InfluenceFear(subjectCrit.abstractCreature, involvedItem == mouse ? 0.7f : 0.45f);
 
-				} else if (moving)
+				}
+				if (moving)
 				{
 					if (afraid) InfluenceLike(subjectCrit.abstractCreature, 0.6f);
 					else if (friend) InfluenceFear(subjectCrit.abstractCreature, 0.45f);

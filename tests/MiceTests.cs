@@ -204,6 +204,8 @@ public class MiceTests
 		Assert.Equal(0.08f, Memory(mouse, player).like, 4);
 		Assert.Equal(0.12f, Memory(mouse, player).tempLike, 4);
 		Assert.Equal(0.12f, Community(0), 4);
+		Event(NonLethalAttack, player, Player(), null);
+		Assert.Equal(0.12f, Memory(mouse, player).like, 4);
 	}
 
 	[Fact]

@@ -50,7 +50,7 @@ namespace AMicierMice
 
 			BetterMouseAI.hook();
 
-			On.LanternMouse.Update += d;
+			On.LanternMouse.Update += LanternMouse_Update;
 
 			On.LanternMouse.Collide += (orig, self, otherobj, mychunk, otherchunk) =>
 			{
@@ -175,7 +175,7 @@ namespace AMicierMice
 			}
 
 		}
-		private void d(On.LanternMouse.orig_Update orig, LanternMouse self, bool eu)
+		private void LanternMouse_Update(On.LanternMouse.orig_Update orig, LanternMouse self, bool eu)
 		{
 			orig(self, eu);
 			// A nonzero remainInDenCounter keeps the mouse in its den while it is holding

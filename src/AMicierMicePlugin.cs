@@ -25,20 +25,20 @@ namespace AMicierMice
 
 		private void Grabifshould(LanternMouse self, PhysicalObject possiblefood)
 		{
-			if (((Creature)self).grasps[0]?.grabbed == possiblefood) { return; }
+			if (self.grasps[0]?.grabbed == possiblefood) { return; }
 			// While holding something, the mouse will only swap it for the item currently offered
 			// as a gift.
-			if (((Creature)self).grasps[0] != null && possiblefood != ((ArtificialIntelligence)self.AI).friendTracker.giftOfferedToMe?.item) return;
+			if (self.grasps[0] != null && possiblefood != self.AI.friendTracker.giftOfferedToMe?.item) return;
 			if (possiblefood == self) { return; }
 			if (MouseWantstoEat(self.AI, possiblefood) && possiblefood != self)
 			{
-				((Creature)self).Grab(possiblefood, 0, 0, Creature.Grasp.Shareability.CanNotShare, 0.4f, true, true);
+				self.Grab(possiblefood, 0, 0, Creature.Grasp.Shareability.CanNotShare, 0.4f, true, true);
 				self.Squeak(0.5f);
 				// Picking up the offered item is what completes the gift exchange and triggers the
 				// like bonus.
-				if (((ArtificialIntelligence)self.AI).friendTracker.giftOfferedToMe?.item == possiblefood)
+				if (self.AI.friendTracker.giftOfferedToMe?.item == possiblefood)
 				{
-					((ArtificialIntelligence)self.AI).friendTracker.GiftRecieved();
+					self.AI.friendTracker.GiftRecieved();
 				}
 			}
 		}

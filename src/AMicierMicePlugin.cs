@@ -161,8 +161,8 @@ namespace AMicierMice
 				bool result;
 
 				result = obj is IPlayerEdible food && food.Edible;
-				if (obj is Creature obj2)
-				if (AI.StaticRelationship(obj2.abstractCreature).type == CreatureTemplate.Relationship.Type.Eats)
+				if (obj is Creature crit)
+				if (AI.StaticRelationship(crit.abstractCreature).type == CreatureTemplate.Relationship.Type.Eats)
 				{
 					result = true;
 				}
@@ -226,24 +226,24 @@ namespace AMicierMice
 			{
 				if (player == null) return 0f;
 				if (player.representedCreature == null) return 0f;
-				if (player.representedCreature.state is not PlayerState share) return 0f;
-				float num = creature.world.game.session.creatureCommunities.LikeOfPlayer(creature.creatureTemplate.communityID, creature.world.RegionNumber, share.playerNumber);
+				if (player.representedCreature.state is not PlayerState playerState) return 0f;
+				float communityLike = creature.world.game.session.creatureCommunities.LikeOfPlayer(creature.creatureTemplate.communityID, creature.world.RegionNumber, playerState.playerNumber);
 				float tempLike = creature.state.socialMemory.GetTempLike(player.representedCreature.ID);
 				float like = creature.state.socialMemory.GetLike(player.representedCreature.ID);
 				// Community like is scaled by 0.3, then blended toward temp like and then personal
 				// like, each weighted by its own magnitude, so a strong personal opinion overrides
 				// community standing.
-				float num2 = Mathf.Lerp(num * 0.3f, tempLike, Mathf.Abs(tempLike));
-				num2 = Mathf.Lerp(num2, like, Mathf.Abs(like));
+				float result = Mathf.Lerp(communityLike * 0.3f, tempLike, Mathf.Abs(tempLike));
+				result = Mathf.Lerp(result, like, Mathf.Abs(like));
 				if (friendTracker.giftOfferedToMe != null)
 					if (friendTracker.giftOfferedToMe.owner == player.representedCreature.realizedCreature)
 					{
 						// The player who owns the offered gift gets like remapped from [-0.5, 1]
 						// to [0, 1] with exponent 0.8, so an offering player never reads as
 						// disliked.
-						num2 = Custom.LerpMap(num2, -0.5f, 1f, 0f, 1f, 0.8f);
+						result = Custom.LerpMap(result, -0.5f, 1f, 0f, 1f, 0.8f);
 					}
-				return num2;
+				return result;
 			}
 			void FriendTracker.IHaveFriendTracker.GiftRecieved(SocialEventRecognizer.OwnedItemOnGround giftOfferedToMe)
 			{
@@ -345,8 +345,8 @@ namespace AMicierMice
 						}
 						if (like < 0.5f) // like < 0.5
 						{
-							float num4 = Mathf.Clamp(Mathf.Abs(like - 0.5f) / 1.5f, 0f, 1f);
-							return new CreatureTemplate.Relationship(CreatureTemplate.Relationship.Type.Afraid, num4);
+							float intensity = Mathf.Clamp(Mathf.Abs(like - 0.5f) / 1.5f, 0f, 1f);
+							return new CreatureTemplate.Relationship(CreatureTemplate.Relationship.Type.Afraid, intensity);
 						}
 					}
 					return result;

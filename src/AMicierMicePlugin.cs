@@ -158,9 +158,7 @@ namespace AMicierMice
 				// With want_to_reach false, only edibility decides the result.
 				if (!want_to_reach) abletoget = true;
 
-				bool result;
-
-				result = obj is IPlayerEdible food && food.Edible;
+				bool result = obj is IPlayerEdible food && food.Edible;
 				if (obj is Creature crit)
 				if (AI.StaticRelationship(crit.abstractCreature).type == CreatureTemplate.Relationship.Type.Eats)
 				{

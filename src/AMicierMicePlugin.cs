@@ -337,11 +337,11 @@ namespace AMicierMice
 						// Any like above 0.25 returns Ignores before the fear branch, so only like
 						// up to 0.25 gives Afraid. Example: like 0.1 gives Afraid with intensity
 						// |0.1 - 0.5| / 1.5, about 0.27.
-						if (like > 0.25f) // like > 0.25
+						if (like > 0.25f)
 						{
 							return new CreatureTemplate.Relationship(CreatureTemplate.Relationship.Type.Ignores, 0f);
 						}
-						if (like < 0.5f) // like < 0.5
+						if (like < 0.5f)
 						{
 							float intensity = Mathf.Clamp(Mathf.Abs(like - 0.5f) / 1.5f, 0f, 1f);
 							return new CreatureTemplate.Relationship(CreatureTemplate.Relationship.Type.Afraid, intensity);

@@ -194,8 +194,6 @@ namespace AMicierMice
 				}
 			var fakelure = self.getFakeLure();
 			fakelure.UpdatePos();
-			// Computed from battery but not used below.
-			float idlespeed = Mathf.InverseLerp(0, 3500, self.State.battery);
 			if (self.ropeAttatchedPos.HasValue)
 			{
 				// Flies are lured only while the mouse hangs from its rope, with a 1 in 5 chance

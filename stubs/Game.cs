@@ -122,7 +122,6 @@ public class PlayerState : CreatureState
 
 public class MouseState : CreatureState
 {
-	public float battery;
 }
 
 public abstract class AbstractWorldEntity

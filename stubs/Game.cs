@@ -120,10 +120,6 @@ public class PlayerState : CreatureState
 	public int playerNumber;
 }
 
-public class MouseState : CreatureState
-{
-}
-
 public abstract class AbstractWorldEntity
 {
 	public World world;
@@ -148,7 +144,7 @@ public class AbstractCreature : AbstractPhysicalObject
 	public AbstractCreature(World world, CreatureTemplate creatureTemplate, WorldCoordinate pos, EntityID ID) : base(world, pos, ID)
 	{
 		this.creatureTemplate = creatureTemplate;
-		state = creatureTemplate.type == CreatureTemplate.Type.Slugcat ? new PlayerState() : creatureTemplate.type == CreatureTemplate.Type.LanternMouse ? new MouseState() : new CreatureState();
+		state = creatureTemplate.type == CreatureTemplate.Type.Slugcat ? new PlayerState() : new CreatureState();
 		if (creatureTemplate.socialMemory) state.socialMemory = new();
 	}
 
@@ -246,7 +242,6 @@ public class LanternMouse : Creature
 	public float runSpeed;
 	public LanternMouse(AbstractCreature abstractCreature) : base(abstractCreature) { }
 	public MouseAI AI => abstractCreature.abstractAI.RealAI as MouseAI;
-	public new MouseState State => abstractCreature.state as MouseState;
 	public void DetatchRope() => ropeAttatchedPos = null;
 	public void Squeak(float stress) { }
 	public void CarryObject() { }
